@@ -1,0 +1,8 @@
+using UnityEngine;
+
+using UnityEngine.AI;
+
+/// <summary>
+/// Members take their integer values from declared order, so reordering them shifts those values.
+/// </summary>
+public enum TargetSelectionMode { LongestInTowerRange, ClosestToBase }
