@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-public enum GameState { Initializing, Playing, Ending }
 public enum EndGameCause { Victory, Defeat, RestartFromStart, RestartFromLastWave, QuitToMenu, CloseGame }
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using UnityEngine.AI;
 
 /// <summary>
 /// Members take their integer values from declared order, so reordering them shifts those values.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Events;
 
 public class TerrainController : MonoBehaviour
 {

@@ -30,6 +30,7 @@ public class TowerPlatform : MonoBehaviour {
     public Tower CurrentTower { get; private set; }
     public Tower PotentialTower { get; private set; }
     public int TotalMoneySpentOnTowers { get; private set; }
+    public int CurrentTier => currentTier;
 
     public bool IsPendingUpgrade { get; set; }
     public bool IsInUse { get; private set; }

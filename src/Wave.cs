@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class Wave
+{
+    public EnemyUnit enemyPrefab;
+
+    public int count;
+
+    public float spawnInterval;
+}
