@@ -11,8 +11,14 @@ namespace UnityEngine
     public class Object
     {
         [NonSerialized] internal bool destroyed;
+        [NonSerialized] string objectName;
 
-        public string name { get; set; }
+        // A component's name is its GameObject's.
+        public string name
+        {
+            get => this is Component component ? component.gameObject.name : objectName;
+            set => objectName = value;
+        }
 
         public static implicit operator bool(Object obj) => !ReferenceEquals(obj, null) && !obj.destroyed;
 
@@ -72,7 +78,7 @@ namespace UnityEngine
                 bool engineType = type.Assembly == typeof(Object).Assembly;
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || typeof(Delegate).IsAssignableFrom(field.FieldType) ||
+                    if (field.GetCustomAttribute<NonSerializedAttribute>() != null || typeof(Delegate).IsAssignableFrom(field.FieldType) ||
                         (!engineType && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
                     {
                         continue;
@@ -164,6 +170,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+
         Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
         public void SetActive(bool value)
@@ -195,8 +203,6 @@ namespace UnityEngine
         public GameObject gameObject { get => owner; internal set => owner = value; }
 
         public Transform transform => gameObject.transform;
-
-        public string tag => gameObject.tag;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
