@@ -101,6 +101,7 @@ public class BezierSpline : MonoBehaviour
         }
 
         Array.Resize(ref points, points.Length - 3);
+        Array.Resize(ref modes, modes.Length - 1);
     }
 
     /// <summary>

@@ -175,11 +175,11 @@ public class Game : MonoBehaviour
         }
 
         // If we have no easing data, then ease in from current game speed.
-        // If we do, then base the lerp t off of the remaining lerp t
+        // If we do, then start from its target, as far along as the time scale already is
         speedEasingData = new GameSpeedEasingData()
         {
             TargetSpeed = time,
-            LerpT = speedEasingData == null ? 0f : Mathf.Abs(time - Time.timeScale) / Mathf.Abs(time - speedEasingData.TargetSpeed),
+            LerpT = speedEasingData == null ? 0f : Mathf.Abs(Time.timeScale - speedEasingData.TargetSpeed) / Mathf.Abs(time - speedEasingData.TargetSpeed),
             StartSpeed = speedEasingData == null ? Time.timeScale : speedEasingData.TargetSpeed
         };
     }
