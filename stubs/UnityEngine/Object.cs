@@ -245,7 +245,8 @@ namespace UnityEngine
             var coroutine = new Coroutine { routine = routine, owner = this };
             PlayerLoop.coroutines.Add(coroutine);
             PlayerLoop.Step(coroutine);
-            return coroutine;
+            // As in the engine, a routine that ends before its first yield hands back no Coroutine.
+            return coroutine.done ? null : coroutine;
         }
 
         /// <summary>
