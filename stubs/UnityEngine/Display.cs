@@ -36,7 +36,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        public Material[] materials { get; set; } = { new Material() };
+        public Material[] materials { get; } = { new Material() };
 
         public Material material
         {
@@ -73,8 +73,8 @@ namespace UnityEngine
 
     public struct Keyframe
     {
-        public float time { get; set; }
-        public float value { get; set; }
+        public float time { get; }
+        public float value { get; }
 
         public Keyframe(float time, float value)
         {
@@ -88,7 +88,7 @@ namespace UnityEngine
     /// </summary>
     public class AnimationCurve
     {
-        public Keyframe[] keys { get; set; }
+        readonly Keyframe[] keys;
 
         public int length => keys.Length;
 

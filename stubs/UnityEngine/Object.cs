@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-#pragma warning disable 660, 661
 namespace UnityEngine
 {
     public class Object
@@ -21,10 +20,6 @@ namespace UnityEngine
         }
 
         public static implicit operator bool(Object obj) => !ReferenceEquals(obj, null) && !obj.destroyed;
-
-        public static bool operator ==(Object a, Object b) => (!a && !b) || ReferenceEquals(a, b);
-
-        public static bool operator !=(Object a, Object b) => !(a == b);
 
         public override string ToString() => name;
 
@@ -131,8 +126,6 @@ namespace UnityEngine
         public int layer { get; set; }
 
         public Transform transform { get; }
-
-        public GameObject gameObject => this;
 
         public GameObject(string name, params Type[] components)
         {
@@ -264,11 +257,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject, new() => new T { name = typeof(T).Name };
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal IEnumerator routine;
         internal MonoBehaviour owner;
@@ -278,7 +267,7 @@ namespace UnityEngine
         internal Coroutine waitingOn;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 

@@ -76,12 +76,12 @@ namespace UnityEngine
             Raycast(ray, out hitInfo, maxDistance, ~(1 << 2), QueryTriggerInteraction.UseGlobal);
 
         /// <summary>
-        /// Hits the nearest enabled BoxCollider, on an active object in the mask's layers.
+        /// Hits the nearest BoxCollider on an active object in the mask's layers.
         /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
             hitInfo = new RaycastHit { distance = float.PositiveInfinity };
-            foreach (var box in Object.FindObjectsOfType<BoxCollider>().Where(b => b.enabled && (layerMask & (1 << b.gameObject.layer)) != 0))
+            foreach (var box in Object.FindObjectsOfType<BoxCollider>().Where(b => (layerMask & (1 << b.gameObject.layer)) != 0))
             {
                 if (box.bounds.IntersectRay(ray, out var distance, out var normal) && distance <= maxDistance && distance < hitInfo.distance)
                 {
@@ -148,7 +148,6 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class BoxCollider : Collider
