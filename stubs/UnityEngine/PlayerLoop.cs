@@ -54,6 +54,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             pressed = null;
+            inFrame = false;
         }
 
         internal static void LoadScene(string name)
@@ -125,11 +126,12 @@ namespace UnityEngine
                 Send(behaviour, "LateUpdate");
             }
 
-            foreach (var obj in destroyQueue.ToArray())
+            while (destroyQueue.Count > 0)
             {
+                var obj = destroyQueue[0];
+                destroyQueue.RemoveAt(0);
                 DestroyNow(obj);
             }
-            destroyQueue.Clear();
             inFrame = false;
             if (pendingScene != null)
             {
