@@ -56,7 +56,7 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
+        internal float distance { get; set; }
         public Collider collider { get; internal set; }
     }
 
@@ -103,8 +103,8 @@ namespace UnityEngine
             this.size = size;
         }
 
-        public Vector3 min => center - size / 2f;
-        public Vector3 max => center + size / 2f;
+        internal Vector3 min => center - size / 2f;
+        internal Vector3 max => center + size / 2f;
 
         public bool Contains(Vector3 point) =>
             point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;

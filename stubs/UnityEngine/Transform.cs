@@ -33,7 +33,7 @@ namespace UnityEngine
             set => localRotation = parent ? Quaternion.Inverse(parent.rotation) * value : value;
         }
 
-        public Vector3 lossyScale => parent ? Vector3.Scale(parent.lossyScale, localScale) : localScale;
+        internal Vector3 lossyScale => parent ? Vector3.Scale(parent.lossyScale, localScale) : localScale;
 
         public Vector3 forward
         {
@@ -49,7 +49,7 @@ namespace UnityEngine
             return parent ? parent.TransformPoint(local) : local;
         }
 
-        public Vector3 InverseTransformPoint(Vector3 point)
+        internal Vector3 InverseTransformPoint(Vector3 point)
         {
             var local = Quaternion.Inverse(localRotation) * ((parent ? parent.InverseTransformPoint(point) : point) - localPosition);
             return new Vector3(local.x / localScale.x, local.y / localScale.y, local.z / localScale.z);
