@@ -273,8 +273,9 @@ public class Dropship : MonoBehaviour, IFillable {
     }
 
     void ExecuteNextCommand () {
-        if (executeAllCommandRoutine != null) {
-            return; // We're already executing commands
+        // With nothing queued the runner would end at once, before its handle is stored here.
+        if (executeAllCommandRoutine != null || commandQueue.Count == 0) {
+            return; // We're already executing commands, or there are none
         }
 
         executeAllCommandRoutine = StartCoroutine(ExecuteCommands());
@@ -397,7 +398,7 @@ public class Dropship : MonoBehaviour, IFillable {
             // Boosted time advances the progress fraction, so SpeedBoostMultiplier shortens the
             // trip. y is re-pinned every frame.
             timeSpentMoving += Time.deltaTime * SpeedBoostMultiplier;
-            var pos = Vector3.Slerp(startPos, point, timeSpentMoving / moveDuration);
+            var pos = Vector3.Lerp(startPos, point, timeSpentMoving / moveDuration);
             pos.y = yPlane;
             transform.position = pos;
 

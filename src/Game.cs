@@ -163,8 +163,9 @@ public class Game : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts an ease toward the given speed. If one is still running toward a different speed, the
-    /// new ease starts from that old target and partway along.
+    /// Starts an ease toward the given speed. If one is still running toward a different speed and
+    /// the time scale lies between that old target and the new one, the new ease starts from the old
+    /// target and partway along; else it starts from the time scale.
     /// </summary>
     private static void ChangeToTime(float time)
     {
@@ -174,13 +175,16 @@ public class Game : MonoBehaviour
             speedEasingData = null;
         }
 
-        // If we have no easing data, then ease in from current game speed.
-        // If we do, then start from its target, as far along as the time scale already is
+        // If we have no easing data, or the time scale is not between its target and the new one,
+        // then ease in from current game speed.
+        // If it is, then start from its target, as far along as the time scale already is
+        float resumeT = speedEasingData == null ? -1f : (Time.timeScale - speedEasingData.TargetSpeed) / (time - speedEasingData.TargetSpeed);
+        bool resume = resumeT >= 0f && resumeT <= 1f;
         speedEasingData = new GameSpeedEasingData()
         {
             TargetSpeed = time,
-            LerpT = speedEasingData == null ? 0f : Mathf.Abs(Time.timeScale - speedEasingData.TargetSpeed) / Mathf.Abs(time - speedEasingData.TargetSpeed),
-            StartSpeed = speedEasingData == null ? Time.timeScale : speedEasingData.TargetSpeed
+            LerpT = resume ? resumeT : 0f,
+            StartSpeed = resume ? speedEasingData.TargetSpeed : Time.timeScale
         };
     }
 

@@ -80,6 +80,13 @@ public class RuleTests : LevelTest
         Game.ClearTempGameSpeed();
         Play("wait 0.04");
         Assert.True(Time.timeScale >= reached, $"eased back from {reached} to {Time.timeScale}");
+
+        Game.SetTempGameSpeed(2);
+        WaitUntil(() => Time.timeScale >= 1.2f);
+        reached = Time.timeScale;
+        Game.SetTempGameSpeed(3);
+        Play("wait 0.04");
+        Assert.InRange(Time.timeScale, reached, reached + 0.2f);
     }
 
     [Fact]

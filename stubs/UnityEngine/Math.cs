@@ -71,29 +71,6 @@ namespace UnityEngine
         internal static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
-        /// <summary>
-        /// Turns the direction of a toward b and lerps the length.
-        /// </summary>
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float lengthA = a.magnitude, lengthB = b.magnitude;
-            if (lengthA < 1e-5f || lengthB < 1e-5f)
-            {
-                return Lerp(a, b, t);
-            }
-            var from = a / lengthA;
-            var to = b / lengthB;
-            float angle = (float)Math.Acos(Mathf.Clamp(Dot(from, to), -1f, 1f));
-            var axis = Cross(from, to);
-            if (axis.sqrMagnitude < 1e-10f)
-            {
-                axis = Cross(from, Math.Abs(from.x) < 0.9f ? right : up);
-            }
-            var direction = Quaternion.AngleAxis(angle * t * Quaternion.Rad2Deg, axis) * from;
-            return direction * (lengthA + (lengthB - lengthA) * t);
-        }
-
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
