@@ -54,24 +54,24 @@ public class Dropship : MonoBehaviour, IFillable {
     DropshipCommand currentCommand = null;
     LinkedList<DropshipCommand> commandQueue = new LinkedList<DropshipCommand>();
 
-    float __currentEnergy;
+    float currentEnergy;
     float towerBuildProgressPercent = 0f;
     FillDisplay currentFillDisplay;
 
     public DropshipAbility[] Abilities { get; private set; }
     public float CurrentEnergy {
         get {
-            return __currentEnergy;
+            return currentEnergy;
         }
         set {
             // Listeners fire only when energy crosses zero in either direction: 5→0 and 0→2 fire,
             // 0→0 and 5→3 don't.
-            var previous = __currentEnergy;
-            __currentEnergy = value;
+            var previous = currentEnergy;
+            currentEnergy = value;
 
             if (OnEnergyEmptyStatusChange != null) {
-                if ((previous <= 0 && __currentEnergy > 0) ||
-                    (__currentEnergy <= 0 && previous > 0)) {
+                if ((previous <= 0 && currentEnergy > 0) ||
+                    (currentEnergy <= 0 && previous > 0)) {
                         OnEnergyEmptyStatusChange();
                     }
             }
@@ -158,10 +158,8 @@ public class Dropship : MonoBehaviour, IFillable {
     void TerminateCurrentCommand () {
         // Stop current command from executing
         if (currentCommandRoutine != null) {
-            if (currentCommandRoutine != null) {
-                StopCoroutine(currentCommandRoutine);
-                currentCommandRoutine = null;
-            }
+            StopCoroutine(currentCommandRoutine);
+            currentCommandRoutine = null;
             if (executeAllCommandRoutine != null) {
                 StopCoroutine(executeAllCommandRoutine);
                 executeAllCommandRoutine = null;
