@@ -76,15 +76,15 @@ public class BezierSpline : MonoBehaviour
     public void AddCurve ()
     {
         Vector3 point = points[points.Length - 1];
-        Vector3 curveBuffer = GetDirection(1);
+        Vector3 direction = GetDirection(1);
 
         Array.Resize(ref points, points.Length + 3);
 
-        point += curveBuffer;
+        point += direction;
         points[points.Length - 3] = point;
-        point += curveBuffer;
+        point += direction;
         points[points.Length - 2] = point;
-        point += curveBuffer;
+        point += direction;
         points[points.Length - 1] = point;
 
         Array.Resize(ref modes, modes.Length + 1);

@@ -168,8 +168,7 @@ public class CameraController : MonoBehaviour
     private void FetchCameraBounds()
     {
         // A CameraBounds must exist in the scene, and its object is removed once the box is read.
-        var cameraBounds = FindObjectOfType<CameraBounds>();
-        this.cameraBounds = cameraBounds.GetBoundsAndDestroy();
+        this.cameraBounds = FindObjectOfType<CameraBounds>().GetBoundsAndDestroy();
     }
 
     private void RestrictCameraToBounds()

@@ -30,9 +30,9 @@ public class DropshipAbilityDisplay : MonoBehaviour {
         // Follows the pointer only while the primary button is held and the ray hits groundLayer
         // within 400 units; otherwise it stays put.
         if (Input.GetMouseButton(0)) {
-            var r = Camera.main.ScreenPointToRay(Input.mousePosition);
+            var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
-            if (Physics.Raycast(r, out hit, terrainRayDist, groundLayer, QueryTriggerInteraction.Ignore)) {
+            if (Physics.Raycast(ray, out hit, terrainRayDist, groundLayer, QueryTriggerInteraction.Ignore)) {
                 MoveToPosition(hit.point);
             }
         }

@@ -43,7 +43,7 @@ public class Game : MonoBehaviour
 
     public static void LogGameEnd(EndGameCause cause)
     {
-        var b = FindObjectOfType<Base>();
+        var levelBase = FindObjectOfType<Base>();
 
         // livesLeft is 0 when no Base is in the scene.
         Analytics.CustomEvent("gameEnd", new Dictionary<string, object>()
@@ -51,7 +51,7 @@ public class Game : MonoBehaviour
             { "level", LevelUnlocker.GetCurrentLevel() },
             { "status", cause.ToString() },
             { "playTime", Time.timeSinceLevelLoad },
-            { "livesLeft", b ? b.CurrentHp : 0 },
+            { "livesLeft", levelBase ? levelBase.CurrentHp : 0 },
         });
     }
 
@@ -167,10 +167,10 @@ public class Game : MonoBehaviour
     /// the time scale lies between that old target and the new one, the new ease starts from the old
     /// target and partway along; else it starts from the time scale.
     /// </summary>
-    private static void ChangeToTime(float time)
+    private static void ChangeToTime(float speed)
     {
         // Asking again for the speed already being eased to restarts from the current time scale.
-        if (speedEasingData != null && time == speedEasingData.TargetSpeed)
+        if (speedEasingData != null && speed == speedEasingData.TargetSpeed)
         {
             speedEasingData = null;
         }
@@ -178,11 +178,11 @@ public class Game : MonoBehaviour
         // If we have no easing data, or the time scale is not between its target and the new one,
         // then ease in from current game speed.
         // If it is, then start from its target, as far along as the time scale already is
-        float resumeT = speedEasingData == null ? -1f : (Time.timeScale - speedEasingData.TargetSpeed) / (time - speedEasingData.TargetSpeed);
+        float resumeT = speedEasingData == null ? -1f : (Time.timeScale - speedEasingData.TargetSpeed) / (speed - speedEasingData.TargetSpeed);
         bool resume = resumeT >= 0f && resumeT <= 1f;
         speedEasingData = new GameSpeedEasingData()
         {
-            TargetSpeed = time,
+            TargetSpeed = speed,
             LerpT = resume ? resumeT : 0f,
             StartSpeed = resume ? speedEasingData.TargetSpeed : Time.timeScale
         };
