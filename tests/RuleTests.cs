@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules the jobs rest on.
+// The rules that play rests on.
 public class RuleTests : LevelTest
 {
     [Theory]

@@ -5,8 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// One test a job of shared/JOBS.md, in its order.
-public class JobTests : LevelTest
+// One test for each thing the level does, in play order.
+public class PlayTests : LevelTest
 {
     [Fact]
     public void LevelStartRestartsTheGameAndFreezesTimeUnderTheTutorial()
